@@ -22,7 +22,7 @@ namespace DaldeNor
 		private static readonly int IOCTL_SOFTRAID_GET_RAID_EXTENTS_FROM_RAID_NUMBER = Ioctl.CTL_CODE(FILE_DEVICE.SOFTRAID, 0x801, METHOD.BUFFERED, FILE.READ_ACCESS);
 		private static readonly int SOFTRAID_IOCTL_TRY_GET_RAID_SET_NUMBER = Ioctl.CTL_CODE(FILE_DEVICE.SOFTRAID, 0x910, METHOD.BUFFERED, FILE.ANY_ACCESS);
 
-		protected struct DISK_NUMBER
+		private struct DISK_NUMBER
 		{
 			public int DiskNumber;
 		}

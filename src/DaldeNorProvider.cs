@@ -61,6 +61,12 @@ namespace DaldeNor
 
         protected virtual void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                _deviceNotifications.DeviceStarted -= OnDeviceStarted;
+                _deviceNotifications.DeviceRemoved -= OnDeviceRemoved;
+                _deviceNotifications.Dispose();
+            }
         }
 
         #endregion IDisposable

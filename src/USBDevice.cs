@@ -104,8 +104,8 @@ namespace DaldeNor
 			if ((maybeAssociatedDevice.PhysicalDeviceLocation != null) && RootDevices.Any(device => (device.PhysicalDeviceLocation != null) && device.PhysicalDeviceLocation.SequenceEqual(maybeAssociatedDevice.PhysicalDeviceLocation)))
 				return true;
 
-			// hubs are not associated devices
-			if (maybeAssociatedDevice.TryGetInterface(DeviceInterfaceClasses.GUID_DEVINTERFACE_USB_HUB, out var maybeAssociatedDeviceInterface))
+			// only hubs are associated devices by their companion path
+			if (!maybeAssociatedDevice.TryGetInterface(DeviceInterfaceClasses.GUID_DEVINTERFACE_USB_HUB, out var maybeAssociatedDeviceInterface))
 				return false;
 
 			var maybeAssociatedDeviceInterfacePath = maybeAssociatedDeviceInterface.FilePath;

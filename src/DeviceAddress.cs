@@ -64,12 +64,9 @@ namespace DaldeNor
 
         public override int GetHashCode()
         {
-            int result = 0;
-            foreach (var part in AddressParts)
-            {
-                result = result ^ part;
-            }
-            return result;
+            // Any part may be a -1 wildcard that equals every value, so no part value can take
+            // part in the hash; addresses of one kind all have the same part count.
+            return AddressParts.Length;
         }
 
         public override bool Equals(object obj)

@@ -64,16 +64,19 @@ namespace DaldeNor
 		/// </summary>
 		internal bool TryClaimAssociatedDevice(IDevice maybeSecondaryDevice)
 		{
-			if (_rootDevices.Any(rootDevice => rootDevice.Equals(maybeSecondaryDevice)))
+			lock (_lock)
 			{
+				if (_rootDevices.Any(rootDevice => rootDevice.Equals(maybeSecondaryDevice)))
+				{
+					return true;
+				}
+				if (!IsAssociatedDevice(maybeSecondaryDevice))
+				{
+					return false;
+				}
+				_rootDevices.Add(maybeSecondaryDevice);
 				return true;
 			}
-			if (!IsAssociatedDevice(maybeSecondaryDevice))
-			{
-				return false;
-			}
-			_rootDevices.Add(maybeSecondaryDevice);
-			return true;
 		}
 
 		protected abstract bool IsAssociatedDevice(IDevice maybeAssociatedDevice);

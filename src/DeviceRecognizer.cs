@@ -184,7 +184,7 @@ namespace DaldeNor
                             return false;
                         continue;
                     case "Target":
-                        if (!DoesMatchTaget(device, TargetAddress.ParseXmlValue(attribute.Value)))
+                        if (!DoesMatchTarget(device, TargetAddress.ParseXmlValue(attribute.Value)))
                             return false;
                         continue;
                 }
@@ -194,7 +194,7 @@ namespace DaldeNor
             return true;
         }
 
-        static bool DoesMatchTaget(IDevice device, TargetAddress requiredValue)
+        static bool DoesMatchTarget(IDevice device, TargetAddress requiredValue)
         {
             // A device without a location-info string cannot pass a Target test. Both sides are
             // parsed into TargetAddress and compared with its Equals.

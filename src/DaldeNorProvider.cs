@@ -174,14 +174,14 @@ namespace DaldeNor
                     // DaldeNor a chance to accept the device as associated, after
                     // which it just gets ignored rather than confusing the recognition
                     // machinery. Yay.
-                    if (_devices.OfType<IxdefenDevice>().Any(existingIxdefenDevice => existingIxdefenDevice.TryClaimAssociatedDevice(device)))
+                    if (_devices.Any(existingIxdefenDevice => existingIxdefenDevice.TryClaimAssociatedDevice(device)))
                     {
                         return null;
                     }
 
                     // Recognition is tried only for a device that is not already a root of a known
                     // product, so a product is not built twice for the same device.
-                    if (!_devices.OfType<IxdefenDevice>().Any(existingIxdefenDevice => existingIxdefenDevice.RootDevices.Contains(device)))
+                    if (!_devices.Any(existingIxdefenDevice => existingIxdefenDevice.RootDevices.Contains(device)))
                     {
                         var ixdefenDevice = TryRecognize(device);
                         if (ixdefenDevice != null)
@@ -226,7 +226,7 @@ namespace DaldeNor
                 // Reading Devices here can run the existing-device scan first. The first port of
                 // the requested type whose current device reports IsSelfOrAncestorOf for the given
                 // device is returned.
-                return Devices.SelectMany(portDevice => portDevice.Ports)
+                return Devices.SelectMany(ixdefenDevice => ixdefenDevice.Ports)
                     .Where(port => port.PortType == portType)
                     .Where(port => port.CurrentDevice != null)
                     .Where(port => port.CurrentDevice.IsSelfOrAncestorOf(device))
@@ -234,7 +234,7 @@ namespace DaldeNor
             }
         }
 
-        #region IDeviceProvider implementation
+        #region IDaldeNorProvider implementation
 
         public IEnumerable<IIxdefenDevice> Devices
         {
@@ -256,6 +256,6 @@ namespace DaldeNor
             }
         }
 
-        #endregion IDeviceProvider implementation
+        #endregion IDaldeNorProvider implementation
     }
 }

@@ -62,19 +62,19 @@ namespace DaldeNor
 		/// True when the device already is a root, or when the subclass accepts it, in which case
 		/// it becomes a new root; the provider then stops handling that device.
 		/// </summary>
-		internal bool TryClaimAssociatedDevice(IDevice maybeSecondaryDevice)
+		internal bool TryClaimAssociatedDevice(IDevice maybeAssociatedDevice)
 		{
 			lock (_lock)
 			{
-				if (_rootDevices.Any(rootDevice => rootDevice.Equals(maybeSecondaryDevice)))
+				if (_rootDevices.Any(rootDevice => rootDevice.Equals(maybeAssociatedDevice)))
 				{
 					return true;
 				}
-				if (!IsAssociatedDevice(maybeSecondaryDevice))
+				if (!IsAssociatedDevice(maybeAssociatedDevice))
 				{
 					return false;
 				}
-				_rootDevices.Add(maybeSecondaryDevice);
+				_rootDevices.Add(maybeAssociatedDevice);
 				return true;
 			}
 		}

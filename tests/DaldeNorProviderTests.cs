@@ -1,5 +1,5 @@
 /*
- * The provider's jobs on a stand-in machine with the shipped catalog: recognising the products
+ * The provider's work on a stand-in machine with the shipped catalog: recognising the products
  * present, arrivals, ports, departures, companion hubs, containing ports and Dispose. Each machine
  * starts with at least one product, whose arrival tells that the background scan has run.
  */
